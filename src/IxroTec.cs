@@ -318,9 +318,9 @@ namespace LorreVex
                 {
                     eDevicetypeIn = eDeviceType.Device_B;
                 }
-                // Rows come in pairs: a value row followed by its mask row. Only the value rows,
-                // at even indexes, are read, and the header row at index 0 also becomes a curve.
-                for (int i = 0; i < Export2excel.listlist_readRes.Count; i += 2)
+                // Rows come in pairs after the header row: a value row followed by its mask row.
+                // Only the value rows, at odd indexes, are read.
+                for (int i = 1; i < Export2excel.listlist_readRes.Count; i += 2)
                 {
                     _stuPulseCurve TempStruct = new _stuPulseCurve(0);
                     TempStruct.strName = Export2excel.listlist_readRes[i][0];
