@@ -28,12 +28,14 @@ namespace LorreVex.Tests
         }
 
         [Fact]
-        public void SetLED_ConvertsTheCurrentPerModeAndClampsIt_SetLED3UsesTheCoefficient()
+        public void SetLEDs_ConvertTheCurrentPerModeAndClampIt_SetLED3UsesTheCoefficient()
         {
             IxroTec ixroTec = new IxroTec();
             Assert.Equal("c0A2,1,105,105,80,80\r\n", ixroTec.SetLED(new _stuGenerSoftCh { nCh = 2, eMode = eTriggerMode.FLA, nCurrentMax = 1.0, nBright = 80 }));
             Assert.Equal("c0A2,0,4095,4095,0,0\r\n", ixroTec.SetLED(new _stuGenerSoftCh { nCh = 2, nCurrentMax = 30 }));
             Assert.Equal("c0A2,0,0,0,0,0\r\n", ixroTec.SetLED(new _stuGenerSoftCh { nCh = 2, nCurrentMax = 0 }));
+            Assert.Equal("c0A2,0,212,212,0,0\r\n", ixroTec.SetLEDTest(new _stuGenerSoftCh { nCh = 2, nCurrentMax = 1.0 }));
+            Assert.Equal("c0A2,0,7,6,5,4\r\n", ixroTec.SetLED2(new _stuGenerSoftCh { nCh = 2, nAONMax = 7, nFLAMax = 6, nBrightAON = 5, nBrightFLA = 4 }));
             Assert.Equal(4.7, ixroTec.GetCurrent(255, ixroTec.GetRangeValues(eTriggerMode.FLA)[1]));
             ixroTec.SetCoeff(0.5);
             Assert.Equal("c0A1,0,1809,1809,9,8\r\n", ixroTec.SetLED3(new _stuGenerSoftCh { nCh = 1, nCurrentMax = 0.6, nBrightAON = 9, nBrightFLA = 8 }));
