@@ -341,14 +341,14 @@ namespace LorreVex
                             TempStruct.list_stuPulse.Add(Temp_stuPulse);
                         }
                     }
-                    // Any exception ends the loop, and list_stuCurveIn keeps whatever curves were
-                    // added before it.
+                    // Any exception ends the loop and is passed on to the caller; list_stuCurveIn
+                    // keeps whatever curves were added before it.
                     list_stuCurveIn.Add(TempStruct);
                 }
             }
             catch (Exception ex)
             {
-
+                throw;
             }
         }
 
@@ -923,8 +923,7 @@ namespace LorreVex
                     if (list_stuPulseCurveReadIn[i].strName.IndexOf("Trig") != -1)
                     {
                         // The text after "Trig" must be an integer. Otherwise the exception is
-                        // caught and the method still returns true with the other values
-                        // unchanged.
+                        // caught and the method returns false.
                         string strTemp = list_stuPulseCurveReadIn[i].strName.Substring("Trig".Length);
                         nTrigChIn = Int32.Parse(strTemp);
                         break;
@@ -1036,9 +1035,8 @@ namespace LorreVex
             }
             catch(Exception ex)
             {
-
+                return false;
             }          
-            // Any exception in the method still ends here with true.
             return true;
         }
 
