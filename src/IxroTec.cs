@@ -137,8 +137,8 @@ namespace LorreVex
             int nTemp = 0;
             // This masks bit 31. ToString("X2") prints a negative int as its full 8 hex digits, so
             // the text is "80000000" exactly when the sign bit is set.
-            string strCow = (Convert.ToInt32(striCH1_CntIn, 16) & Convert.ToInt32("80000000", 16)).ToString("X2");
-            if (strCow == "80000000")
+            string strSignBit = (Convert.ToInt32(striCH1_CntIn, 16) & Convert.ToInt32("80000000", 16)).ToString("X2");
+            if (strSignBit == "80000000")
             {
                 // Convert.ToInt32 with base 16 already reads an 8-digit value with bit 31 set as
                 // two's complement. Both branches give the same signed value.
@@ -153,14 +153,13 @@ namespace LorreVex
             return Convert.ToDouble(nTemp * 360.0 / 20000.0);
         }
 
-        //// rs the double;
         private double getIntFromHex(string striCH1_CntIn)
         {
             // Same sign handling as getIntFromHex4, but scaled by 1/1000. For example, "000003E8"
             // gives 1.0 and "FFFFFC18" gives -1.0.
             int nTemp = 0;
-            string strCow = (Convert.ToInt32(striCH1_CntIn, 16) & Convert.ToInt32("80000000", 16)).ToString("X2");
-            if (strCow == "80000000")
+            string strSignBit = (Convert.ToInt32(striCH1_CntIn, 16) & Convert.ToInt32("80000000", 16)).ToString("X2");
+            if (strSignBit == "80000000")
             {
                 nTemp = HexStringToNegative(striCH1_CntIn);
             }
@@ -694,10 +693,10 @@ namespace LorreVex
         {
             // The displayed current is converted to the device value for the given mode. The cast
             // below truncates, for example 211.9 to 211.
-            double nLedCurrentAON = cls_multChDigital.GetRealFromShow(stuGeneSoftIn.eMode, stuGeneSoftIn.nCurrentMax);
+            double dLedCurrent = cls_multChDigital.GetRealFromShow(stuGeneSoftIn.eMode, stuGeneSoftIn.nCurrentMax);
             _stuGenerSoftCh stuGeneSoftIn2 = stuGeneSoftIn.MyCopyTo();
-            stuGeneSoftIn2.nAONMax = (int)nLedCurrentAON;
-            stuGeneSoftIn2.nFLAMax = (int)nLedCurrentAON;
+            stuGeneSoftIn2.nAONMax = (int)dLedCurrent;
+            stuGeneSoftIn2.nFLAMax = (int)dLedCurrent;
 
             // One brightness value is used for both AON and FLA.
             stuGeneSoftIn2.nBrightAON = stuGeneSoftIn.nBright;
@@ -994,12 +993,11 @@ namespace LorreVex
 
                 if (listTemp.Count() >= 2)
                 {
-                    int nTempTemp = 0;
-                     nTempTemp = listTemp[1] - listTemp[0];
+                    int nGap = listTemp[1] - listTemp[0];
 
                     // Adds a closing boundary one gap after the last delay, so the last slot also
                     // has an upper bound. In the example above that boundary is 3000.
-                    listTemp.Add(listTemp[listTemp.Count - 1] + nTempTemp);
+                    listTemp.Add(listTemp[listTemp.Count - 1] + nGap);
                 }
 
 
@@ -1040,16 +1038,16 @@ namespace LorreVex
             return true;
         }
 
-        private int GetFreq(int dPeriodIn, int nChangeChCurrentIn)
+        private int GetFreq(int nPeriodIn, int nChangeChCurrentIn)
         {
             // A zero product returns 1000 instead of dividing by zero.
-            if(dPeriodIn*nChangeChCurrentIn == 0)
+            if(nPeriodIn*nChangeChCurrentIn == 0)
             {
                 return 1000;
             }
             int nRes = 1;
             // For example, a period of 500 with 2 channels gives 1000000 / 1000 = 1000.
-            double dTemp = 1000000.0 / (dPeriodIn * nChangeChCurrentIn);
+            double dTemp = 1000000.0 / (nPeriodIn * nChangeChCurrentIn);
             nRes = getIntFromDouble(dTemp);
             return nRes;
         }
