@@ -150,7 +150,7 @@ namespace LorreVex
             }
             // Multiplying by 360.0 first turns the product into a double, so the int value cannot
             // overflow here.
-            return Convert.ToDouble(nTemp * 360.0 / 20000.0);
+            return nTemp * 360.0 / 20000.0;
         }
 
         private double getIntFromHex(string striCH1_CntIn)
@@ -168,7 +168,7 @@ namespace LorreVex
                 nTemp = Convert.ToInt32(striCH1_CntIn, 16);
             }
 
-            return Convert.ToDouble(nTemp / 1000.0);
+            return nTemp / 1000.0;
         }
 
         private int HexStringToNegative(string strNumber)
@@ -860,7 +860,7 @@ namespace LorreVex
             {
                 dCurrent = 0;
             }
-            return (double)Math.Round((double)(dCurrent / 1000), 1);
+            return Math.Round(dCurrent / 1000, 1);
         }
 
         public List<RangeValue> GetRangeValues(eTriggerMode eTrigMode)
