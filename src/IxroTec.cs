@@ -40,9 +40,9 @@ namespace LorreVex
         public bool openSerialPort(string name, string bauValue, string stopBit, string checkBit, string dataBit)
         {
             // Converts the text settings into SerialPortSource.BauValue, DataBit, CheckBit and
-            // StopBit, which the init call below reads. bRes is never checked, so a failed
+            // StopBit, which the init call below reads. Its result is never checked, so a failed
             // conversion does not stop the open attempt.
-            Boolean bRes = SerialPortSource.TransferData(ref bauValue, ref stopBit, ref checkBit, ref dataBit);
+            SerialPortSource.TransferData(ref bauValue, ref stopBit, ref checkBit, ref dataBit);
 
             // With a null or empty name no open is attempted. The return value is then whatever
             // bopenPort already held, so it can still be true from an earlier successful open.
@@ -175,8 +175,7 @@ namespace LorreVex
         {
             // Base-16 parsing already yields the negative two's-complement value, so no further
             // conversion is done.
-            int temp = Convert.ToInt32(strNumber, 16);
-            return temp;
+            return Convert.ToInt32(strNumber, 16);
         }
 
         //发送数据
@@ -635,11 +634,9 @@ namespace LorreVex
 
         public string SetLEDTest(_stuGenerSoftCh stuGeneSoftIn)
         {
-            double dTemp = 0;
-
             // For example, nCurrentMax 1.0 gives (1000 - 61.964) / 4.4285 ≈ 211.8, which rounds to
             // 212.
-            dTemp = (stuGeneSoftIn.nCurrentMax * 1000 - 61.964) / 4.4285;//中间值
+            double dTemp = (stuGeneSoftIn.nCurrentMax * 1000 - 61.964) / 4.4285;//中间值
             // The result is clamped to 0..4095, the range of a 12-bit value.
             if (dTemp>4095)
             {
@@ -869,9 +866,7 @@ namespace LorreVex
         }
         public string getDeviceVersion()
         {
-            string strrecvData = "";
-            strrecvData = dll_SNDevice.getDeviceVersion();
-            return strrecvData;
+            return dll_SNDevice.getDeviceVersion();
         }
 
         public Boolean getDeviceVersion(string strrecvData, ref string strDeviceVersion)
@@ -1031,7 +1026,7 @@ namespace LorreVex
           
 
             }
-            catch(Exception ex)
+            catch(Exception)
             {
                 return false;
             }          
@@ -1045,11 +1040,8 @@ namespace LorreVex
             {
                 return 1000;
             }
-            int nRes = 1;
             // For example, a period of 500 with 2 channels gives 1000000 / 1000 = 1000.
-            double dTemp = 1000000.0 / (nPeriodIn * nChangeChCurrentIn);
-            nRes = getIntFromDouble(dTemp);
-            return nRes;
+            return getIntFromDouble(1000000.0 / (nPeriodIn * nChangeChCurrentIn));
         }
 
         bool bopenPort = false;
