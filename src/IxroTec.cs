@@ -286,67 +286,60 @@ namespace LorreVex
         //读表格（新的模式）
         public void ReadExcel(string fileName, ref List<_stuPulseCurve> list_stuCurveIn, ref eDeviceType eDevicetypeIn, ref eRunMode eRunModeIn)
         {
-            try
+            Export2excel.readExcel(fileName);
+            // A complete table built by getCurve has 35 rows: 1 header row, 2 trigger rows,
+            // and 8 channels times 2 curves times 2 rows. A shorter sheet is ignored and the
+            // output arguments are left untouched.
+            if (Export2excel.listlist_readRes.Count < 35) //读取的内容不足够。不正常
             {
-                Export2excel.readExcel(fileName);
-                // A complete table built by getCurve has 35 rows: 1 header row, 2 trigger rows,
-                // and 8 channels times 2 curves times 2 rows. A shorter sheet is ignored and the
-                // output arguments are left untouched.
-                if (Export2excel.listlist_readRes.Count < 35) //读取的内容不足够。不正常
-                {
-                    return;
-                }
-                string TrigTemp = "";
-                List<string> listDTemp = new List<string>();
-                List<string> listMaskDTemp = new List<string>();
-                List<string> listT = new List<string>();
-                List<string> listMaskT = new List<string>();
-
-                // Only the work mode and time coefficient are taken from this parse. The D/T lists
-                // filled here are discarded.
-                cls_excelCal.GetReadRes(Export2excel.listlist_readRes, ref TrigTemp, ref listDTemp, ref listMaskDTemp, ref listT, ref listMaskT);
-                eRunModeIn = cls_excelCal.eChWorkMode_Read;
-                // 0.1 is the header coefficient that getCurve writes for Device_A. Any other
-                // value, including 0.5, is treated as Device_B.
-                if (cls_excelCal.dtimdCoff_Read == 0.1)
-                {
-                    eDevicetypeIn = eDeviceType.Device_A;
-                }
-                else
-                {
-                    eDevicetypeIn = eDeviceType.Device_B;
-                }
-                // Rows come in pairs after the header row: a value row followed by its mask row.
-                // Only the value rows, at odd indexes, are read.
-                for (int i = 1; i < Export2excel.listlist_readRes.Count; i += 2)
-                {
-                    _stuPulseCurve TempStruct = new _stuPulseCurve(0);
-                    TempStruct.strName = Export2excel.listlist_readRes[i][0];
-                    // Cells after the name hold start/end pairs. For example, cells "100" and
-                    // "600" give nDelay 100 and nWidth 500.
-                    for (int j = 1; j < Export2excel.listlist_readRes[i].Count; j+=2)
-                    {
-                        _stuPulse Temp_stuPulse= new _stuPulse();
-                        int nTempRead=0;
-                        int nTempRead1 = 0; 
-                        // A pair with either cell non-numeric is skipped, so the empty placeholder
-                        // cells from get1Curve produce no pulse. An odd cell count makes j+1 run
-                        // past the row end, which throws.
-                        if(Int32.TryParse(Export2excel.listlist_readRes[i][j],out nTempRead)&&Int32.TryParse(Export2excel.listlist_readRes[i][j+1], out nTempRead1))
-                        {
-                            Temp_stuPulse.nDelay= nTempRead;
-                            Temp_stuPulse.nWidth = nTempRead1-Temp_stuPulse.nDelay;
-                            TempStruct.list_stuPulse.Add(Temp_stuPulse);
-                        }
-                    }
-                    // Any exception ends the loop and is passed on to the caller; list_stuCurveIn
-                    // keeps whatever curves were added before it.
-                    list_stuCurveIn.Add(TempStruct);
-                }
+                return;
             }
-            catch (Exception ex)
+            string TrigTemp = "";
+            List<string> listDTemp = new List<string>();
+            List<string> listMaskDTemp = new List<string>();
+            List<string> listT = new List<string>();
+            List<string> listMaskT = new List<string>();
+
+            // Only the work mode and time coefficient are taken from this parse. The D/T lists
+            // filled here are discarded.
+            cls_excelCal.GetReadRes(Export2excel.listlist_readRes, ref TrigTemp, ref listDTemp, ref listMaskDTemp, ref listT, ref listMaskT);
+            eRunModeIn = cls_excelCal.eChWorkMode_Read;
+            // 0.1 is the header coefficient that getCurve writes for Device_A. Any other
+            // value, including 0.5, is treated as Device_B.
+            if (cls_excelCal.dtimdCoff_Read == 0.1)
             {
-                throw;
+                eDevicetypeIn = eDeviceType.Device_A;
+            }
+            else
+            {
+                eDevicetypeIn = eDeviceType.Device_B;
+            }
+            // Rows come in pairs after the header row: a value row followed by its mask row.
+            // Only the value rows, at odd indexes, are read.
+            for (int i = 1; i < Export2excel.listlist_readRes.Count; i += 2)
+            {
+                _stuPulseCurve TempStruct = new _stuPulseCurve(0);
+                TempStruct.strName = Export2excel.listlist_readRes[i][0];
+                // Cells after the name hold start/end pairs. For example, cells "100" and
+                // "600" give nDelay 100 and nWidth 500.
+                for (int j = 1; j < Export2excel.listlist_readRes[i].Count; j+=2)
+                {
+                    _stuPulse Temp_stuPulse= new _stuPulse();
+                    int nTempRead=0;
+                    int nTempRead1 = 0; 
+                    // A pair with either cell non-numeric is skipped, so the empty placeholder
+                    // cells from get1Curve produce no pulse. An odd cell count makes j+1 run
+                    // past the row end, which throws.
+                    if(Int32.TryParse(Export2excel.listlist_readRes[i][j],out nTempRead)&&Int32.TryParse(Export2excel.listlist_readRes[i][j+1], out nTempRead1))
+                    {
+                        Temp_stuPulse.nDelay= nTempRead;
+                        Temp_stuPulse.nWidth = nTempRead1-Temp_stuPulse.nDelay;
+                        TempStruct.list_stuPulse.Add(Temp_stuPulse);
+                    }
+                }
+                // Any exception ends the loop and is passed on to the caller; list_stuCurveIn
+                // keeps whatever curves were added before it.
+                list_stuCurveIn.Add(TempStruct);
             }
         }
 
