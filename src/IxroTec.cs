@@ -80,10 +80,10 @@ namespace LorreVex
         #endregion
 
         #region TCPIP
-        public bool connectTCPIP(string strTP, int nport)
+        public bool connectTCPIP(string strIP, int nport)
         {
             // Stores the result so that SendData falls back to TCP when no serial port is open.
-            bconnectTCP = tcpIP.connectTCP(strTP, nport.ToString());
+            bconnectTCP = tcpIP.connectTCP(strIP, nport.ToString());
             return bconnectTCP;
         }
 
@@ -97,8 +97,8 @@ namespace LorreVex
 
         public void setIPParm()
         {
-            BX_SetIPParm_Dll dlltTemp = new BX_SetIPParm_Dll();
-            dlltTemp.setIPParm();
+            BX_SetIPParm_Dll dllTemp = new BX_SetIPParm_Dll();
+            dllTemp.setIPParm();
         }
 
         public int getRealIP(string strIPIn)
@@ -106,23 +106,23 @@ namespace LorreVex
             // The resolved address is written into a local string and dropped. Only the status
             // code from getRealIP reaches the caller.
             string strTemp = "";
-            BX_SetIPParm_Dll dlltTemp = new BX_SetIPParm_Dll();
-            int nRes = dlltTemp.getRealIP(strIPIn, ref strTemp);
+            BX_SetIPParm_Dll dllTemp = new BX_SetIPParm_Dll();
+            int nRes = dllTemp.getRealIP(strIPIn, ref strTemp);
             return nRes;
         }
 
         public int getRealIP(string strIPIn, ref string strResultIn)
         {
-            BX_SetIPParm_Dll dlltTemp = new BX_SetIPParm_Dll();
+            BX_SetIPParm_Dll dllTemp = new BX_SetIPParm_Dll();
             // Same call as the overload above, but the resolved address is passed back to the
             // caller through strResultIn.
-            int nRes = dlltTemp.getRealIP(strIPIn, ref strResultIn);
+            int nRes = dllTemp.getRealIP(strIPIn, ref strResultIn);
             return nRes;
         }
 
-        public void LogON(bool nlogIn)
+        public void LogON(bool bLogIn)
         {
-            tcpIP.SetLogON(nlogIn);
+            tcpIP.SetLogON(bLogIn);
         }
 
 #endregion
