@@ -107,8 +107,7 @@ namespace LorreVex
             // code from getRealIP reaches the caller.
             string strTemp = "";
             BX_SetIPParm_Dll dllTemp = new BX_SetIPParm_Dll();
-            int nRes = dllTemp.getRealIP(strIPIn, ref strTemp);
-            return nRes;
+            return dllTemp.getRealIP(strIPIn, ref strTemp);
         }
 
         public int getRealIP(string strIPIn, ref string strResultIn)
@@ -116,8 +115,7 @@ namespace LorreVex
             BX_SetIPParm_Dll dllTemp = new BX_SetIPParm_Dll();
             // Same call as the overload above, but the resolved address is passed back to the
             // caller through strResultIn.
-            int nRes = dllTemp.getRealIP(strIPIn, ref strResultIn);
-            return nRes;
+            return dllTemp.getRealIP(strIPIn, ref strResultIn);
         }
 
         public void LogON(bool bLogIn)
@@ -222,24 +220,21 @@ namespace LorreVex
             // different letter for each protocol version column.
             string strCmd = strCmds[0, nVersion];
             SetCmd(strCmd);
-            string Send = cls_multChDigital.MultChParm(cmd, strCmd, strTrigChanl, listD, listMaskD);
-            return Send;
+            return cls_multChDigital.MultChParm(cmd, strCmd, strTrigChanl, listD, listMaskD);
         }
         //联动模式
         private String LianDongMode_LEDParm(string strTrigChanl, List<string> listD, List<string> listMaskD)
         {
             string cmd = "c0";
             string strCmd = strCmds[1, nVersion];
-            string Send = cls_multChDigital.MultChParm(cmd, strCmd, strTrigChanl, listD, listMaskD);
-            return Send;
+            return cls_multChDigital.MultChParm(cmd, strCmd, strTrigChanl, listD, listMaskD);
         }
         //联动模式
         internal String LianDongMode_cameraParm(string strTrigChanl, List<string> listD, List<string> listMaskD)
         {
             string cmd = "c0";
             string strCmd = strCmds[2, nVersion];
-            string Send = cls_multChDigital.MultChParm(cmd, strCmd, strTrigChanl, listD, listMaskD);
-            return Send;
+            return cls_multChDigital.MultChParm(cmd, strCmd, strTrigChanl, listD, listMaskD);
         }
         //联动模式切换
         internal String LianDong_MultChChange(eRunMode eRunModeIn)
@@ -247,8 +242,7 @@ namespace LorreVex
             string cmd = "c0";
             string strCmd = strCmds[3, nVersion];
             SetCmd(strCmd);
-            string Send = cls_multChDigital.LianDong_MultChChange(cmd, strCmd, eRunModeIn);
-            return Send;
+            return cls_multChDigital.LianDong_MultChChange(cmd, strCmd, eRunModeIn);
         }
 
         internal String setAutoFeedBackEnable(bool bEnable)
@@ -256,8 +250,7 @@ namespace LorreVex
             string cmd = "c0";
             string strCmd = strCmds[11, nVersion];
             SetCmd(strCmd);
-            string Send = cls_multChDigital.setAutoFeedBackEnable(cmd, strCmd, bEnable);
-            return Send;
+            return cls_multChDigital.setAutoFeedBackEnable(cmd, strCmd, bEnable);
         }
 
         /// <summary>
@@ -359,8 +352,7 @@ namespace LorreVex
             List<string> listMaskT = new List<string>();
             string TrigTemp = "";
             ReadExcel(listlisttemp, ref TrigTemp, ref listDTemp, ref listMaskDTemp, ref listT, ref listMaskT);
-            String strSendTemp = MultChParm(TrigTemp, listDTemp, listMaskDTemp);
-            return strSendTemp;
+            return MultChParm(TrigTemp, listDTemp, listMaskDTemp);
           
         }
         /// <summary>
@@ -621,8 +613,7 @@ namespace LorreVex
             string cmd = "c0";
             string strCmd = "A";
             SetCmd(strCmd);
-            string Send = cls_multChDigital.SetLED(cmd, strCmd, stuGeneSoftIn);
-            return Send;
+            return cls_multChDigital.SetLED(cmd, strCmd, stuGeneSoftIn);
         }
 
         public string SetLEDTest(_stuGenerSoftCh stuGeneSoftIn)
@@ -644,8 +635,7 @@ namespace LorreVex
             string cmd = "c0";
             string strCmd = "A";
             SetCmd(strCmd);
-            string Send = cls_multChDigital.SetLED(cmd, strCmd, stuGeneSoftIn);
-            return Send;
+            return cls_multChDigital.SetLED(cmd, strCmd, stuGeneSoftIn);
         }
 
         /// <summary>
@@ -672,8 +662,7 @@ namespace LorreVex
             string cmd = "c0";
             string strCmd = "A";
             SetCmd(strCmd);
-            string Send = cls_multChDigital.SetLED(cmd, strCmd, stuGeneSoftIn);
-            return Send;
+            return cls_multChDigital.SetLED(cmd, strCmd, stuGeneSoftIn);
         }
 
 
@@ -694,8 +683,7 @@ namespace LorreVex
             string cmd = "c0";
             string strCmd = "A";
             SetCmd(strCmd);
-            string Send = cls_multChDigital.SetLED(cmd, strCmd, stuGeneSoftIn2);
-            return Send;
+            return cls_multChDigital.SetLED(cmd, strCmd, stuGeneSoftIn2);
         }
 
         public string ReadLED(int nCh)
@@ -703,8 +691,7 @@ namespace LorreVex
             string cmd = "c0";
             string strCmd = "B";
             SetCmd(strCmd);
-            string Send = cls_multChDigital.ReadLED(cmd, strCmd, nCh);
-            return Send;
+            return cls_multChDigital.ReadLED(cmd, strCmd, nCh);
         }
 
         //读触发通道
@@ -715,8 +702,7 @@ namespace LorreVex
             SetCmd(strCmd);
             // This uses the same builder as ReadLED, with command "D" and the trigger channel in
             // place of the LED channel.
-            string Send = cls_multChDigital.ReadLED(cmd, strCmd, nTrigCh);
-            return Send;
+            return cls_multChDigital.ReadLED(cmd, strCmd, nTrigCh);
         }
 
         public string AutoFeedBack(bool bAuto)
@@ -724,8 +710,7 @@ namespace LorreVex
             string cmd = "c0";
             string strCmd = "O";
             SetCmd(strCmd);
-            string Send = cls_multChDigital.AutoFeedBack(cmd, strCmd, bAuto);
-            return Send;
+            return cls_multChDigital.AutoFeedBack(cmd, strCmd, bAuto);
         }
 
         public string SaveFlash()
@@ -733,8 +718,7 @@ namespace LorreVex
             string cmd = "c0";
             string strCmd = strCmds[9, nVersion];
             SetCmd(strCmd);
-            string Send = cls_multChDigital.SaveParmInFlash(cmd, strCmd);
-            return Send;
+            return cls_multChDigital.SaveParmInFlash(cmd, strCmd);
         }
 
         //多通道多电平
@@ -748,8 +732,7 @@ namespace LorreVex
             List<string> listMaskT = new List<string>();
             string TrigTemp = "";
             ReadExcel(listlisttemp, ref TrigTemp, ref listDTemp, ref listMaskDTemp, ref listT, ref listMaskT);
-            String strSendTemp = MultChParm(TrigTemp, listDTemp, listMaskDTemp);
-            return strSendTemp;
+            return MultChParm(TrigTemp, listDTemp, listMaskDTemp);
         }
 
         internal List<List<string>> getCurve(List<_stuPulseCurve> list_stuCurveIn)
@@ -833,8 +816,7 @@ namespace LorreVex
             SetCmd(strCmd);
             // SaveParmInFlash is reused here only to build a command with no arguments. With "S"
             // it produces the software trigger.
-            string Send = cls_multChDigital.SaveParmInFlash(cmd, strCmd);
-            return Send;
+            return cls_multChDigital.SaveParmInFlash(cmd, strCmd);
         }
 
         public double GetCurrent(int nBrightIn, RangeValue rvCurrent)
@@ -881,8 +863,7 @@ namespace LorreVex
             string cmd = "c0";
             string strCmd = "T";
             SetCmd(strCmd);
-            string Send = cls_multChDigital.SetParm(cmd, strCmd, list_ParmIn);
-            return Send;
+            return cls_multChDigital.SetParm(cmd, strCmd, list_ParmIn);
         }
 
         public string ReadParm()
@@ -891,8 +872,7 @@ namespace LorreVex
             string strCmd = "N";
             SetCmd(strCmd);
             // SaveParmInFlash is reused to build the argument-free read command "N".
-            string Send = cls_multChDigital.SaveParmInFlash(cmd, strCmd);
-            return Send;
+            return cls_multChDigital.SaveParmInFlash(cmd, strCmd);
         }
 
 
