@@ -606,8 +606,7 @@ namespace LorreVex
             // The requested current is scaled by dCoeff before the linear conversion. dTemp /
             // 4.096 * 4096 is the same as dTemp * 1000, so for example 1.5 gives 1500.
             double dTemp = (0.7674418604651163 - stuGeneSoftIn.nCurrentMax * dCoeff) / 0.25839793281653745;
-            double dTemp2 = dTemp / 4.096 * 4096;
-            stuGeneSoftIn.nAONMax = getIntFromDouble(dTemp2);
+            stuGeneSoftIn.nAONMax = getIntFromDouble(dTemp / 4.096 * 4096);
             // The FLA limit is forced to the same value as AON.
             stuGeneSoftIn.nFLAMax = stuGeneSoftIn.nAONMax;
             string cmd = "c0";
@@ -891,8 +890,7 @@ namespace LorreVex
                     {
                         // The text after "Trig" must be an integer. Otherwise the exception is
                         // caught and the method returns false.
-                        string strTemp = list_stuPulseCurveReadIn[i].strName.Substring("Trig".Length);
-                        nTrigChIn = Int32.Parse(strTemp);
+                        nTrigChIn = Int32.Parse(list_stuPulseCurveReadIn[i].strName.Substring("Trig".Length));
                         break;
                     }
                 }
@@ -934,8 +932,7 @@ namespace LorreVex
                     {
                         return false;
                     }
-                    int nTemp = nPeriod * 2;
-                    dInSourceFreIn = GetFreq(nTemp, nChangeChCurrent);
+                    dInSourceFreIn = GetFreq(nPeriod * 2, nChangeChCurrent);
                     return true;
                 }
 
