@@ -13,7 +13,7 @@ namespace BXExcelDll_space
     /// </summary>
     public class Class_ExcelCal
     {
-        public double dtimdCoff_Read = 0;
+        public double dTimeCoeff_Read = 0;
         public eRunMode eChWorkMode_Read = eRunMode.MultCh;
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace BXExcelDll_space
             ref List<string> listD, ref List<string> listMaskD,
             ref List<string> listT, ref List<string> listMaskT)
         {
-            dtimdCoff_Read = Double.Parse(listlist_readRes[0][1], CultureInfo.InvariantCulture);
+            dTimeCoeff_Read = Double.Parse(listlist_readRes[0][1], CultureInfo.InvariantCulture);
             eChWorkMode_Read = eRunMode.MultCh;
             bool bFindTrig = false;
             for (int i = 1; i + 1 < listlist_readRes.Count; i += 2)

@@ -299,7 +299,7 @@ namespace LorreVex
             eRunModeIn = cls_excelCal.eChWorkMode_Read;
             // 0.1 is the header coefficient that getCurve writes for Device_A. Any other
             // value, including 0.5, is treated as Device_B.
-            if (cls_excelCal.dtimdCoff_Read == 0.1)
+            if (cls_excelCal.dTimeCoeff_Read == 0.1)
             {
                 eDevicetypeIn = eDeviceType.Device_A;
             }
