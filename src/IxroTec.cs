@@ -130,40 +130,40 @@ namespace LorreVex
         /// gives 5000 * 360 / 20000 = 90.0. An input longer than 8 hex digits makes Convert.ToInt32
         /// throw.
         /// </summary>
-        private double getIntFromHex4(string striCH1_CntIn)
+        private double getIntFromHex4(string strHexIn)
         {
             int nTemp = 0;
             // This masks bit 31. ToString("X2") prints a negative int as its full 8 hex digits, so
             // the text is "80000000" exactly when the sign bit is set.
-            string strSignBit = (Convert.ToInt32(striCH1_CntIn, 16) & Convert.ToInt32("80000000", 16)).ToString("X2");
+            string strSignBit = (Convert.ToInt32(strHexIn, 16) & Convert.ToInt32("80000000", 16)).ToString("X2");
             if (strSignBit == "80000000")
             {
                 // Convert.ToInt32 with base 16 already reads an 8-digit value with bit 31 set as
                 // two's complement. Both branches give the same signed value.
-                nTemp = HexStringToNegative(striCH1_CntIn);
+                nTemp = HexStringToNegative(strHexIn);
             }
             else
             {
-                nTemp = Convert.ToInt32(striCH1_CntIn, 16);
+                nTemp = Convert.ToInt32(strHexIn, 16);
             }
             // Multiplying by 360.0 first turns the product into a double, so the int value cannot
             // overflow here.
             return nTemp * 360.0 / 20000.0;
         }
 
-        private double getIntFromHex(string striCH1_CntIn)
+        private double getIntFromHex(string strHexIn)
         {
             // Same sign handling as getIntFromHex4, but scaled by 1/1000. For example, "000003E8"
             // gives 1.0 and "FFFFFC18" gives -1.0.
             int nTemp = 0;
-            string strSignBit = (Convert.ToInt32(striCH1_CntIn, 16) & Convert.ToInt32("80000000", 16)).ToString("X2");
+            string strSignBit = (Convert.ToInt32(strHexIn, 16) & Convert.ToInt32("80000000", 16)).ToString("X2");
             if (strSignBit == "80000000")
             {
-                nTemp = HexStringToNegative(striCH1_CntIn);
+                nTemp = HexStringToNegative(strHexIn);
             }
             else
             {
-                nTemp = Convert.ToInt32(striCH1_CntIn, 16);
+                nTemp = Convert.ToInt32(strHexIn, 16);
             }
 
             return nTemp / 1000.0;
