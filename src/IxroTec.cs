@@ -821,11 +821,11 @@ namespace LorreVex
         public double GetCurrent(int nBrightIn, RangeValue rvCurrent)
         {
             // The inc2 text must parse as an integer, or Int32.Parse throws.
-            int nCoff = Int32.Parse(rvCurrent.inc2);
+            int nCoeff = Int32.Parse(rvCurrent.inc2);
             // Every operand is an int, so the division by 100 truncates toward zero. For example,
-            // nCoff 10 and bright 250 give (2500 - 1000) / 100 = 15, then 15 * 51 + 30 = 795, and
+            // nCoeff 10 and bright 250 give (2500 - 1000) / 100 = 15, then 15 * 51 + 30 = 795, and
             // 0.795 rounds to 0.8.
-            double dCurrent =  (nCoff * nBrightIn - 1000) / 100 * 51 + 30;
+            double dCurrent =  (nCoeff * nBrightIn - 1000) / 100 * 51 + 30;
             // Any result below 30 is reported as 0.
             if (dCurrent < 30)
             {
