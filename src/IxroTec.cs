@@ -394,9 +394,9 @@ namespace LorreVex
             // row count fixed.
             if (!bFindTrig)
             {
-                _stuPulseCurve stuRes_ = new _stuPulseCurve(0);
-                stuRes_.strName = class_CurveName.strnameTrig[0];
-                listlist_Res.AddRange(get1Curve(stuRes_));
+                _stuPulseCurve stuEmptyCurve = new _stuPulseCurve(0);
+                stuEmptyCurve.strName = class_CurveName.strnameTrig[0];
+                listlist_Res.AddRange(get1Curve(stuEmptyCurve));
             }
             for (int i = 0; i < 8; i++)
             {
@@ -414,9 +414,9 @@ namespace LorreVex
                 // its own row slot, so later rows do not shift.
                 if(!bFindL)
                 {
-                    _stuPulseCurve stuRes_ = new _stuPulseCurve(0);
-                    stuRes_.strName = class_CurveName.strnamesL[i];
-                    listlist_Res.AddRange(get1Curve( stuRes_));
+                    _stuPulseCurve stuEmptyCurve = new _stuPulseCurve(0);
+                    stuEmptyCurve.strName = class_CurveName.strnamesL[i];
+                    listlist_Res.AddRange(get1Curve( stuEmptyCurve));
                 }
 
                 bool bFindT = false;
@@ -431,9 +431,9 @@ namespace LorreVex
                 }
                 if (!bFindT)
                 {
-                    _stuPulseCurve stuRes_ = new _stuPulseCurve(0);
-                    stuRes_.strName = class_CurveName.strnamesT[i];
-                    listlist_Res.AddRange(get1Curve(stuRes_));
+                    _stuPulseCurve stuEmptyCurve = new _stuPulseCurve(0);
+                    stuEmptyCurve.strName = class_CurveName.strnamesT[i];
+                    listlist_Res.AddRange(get1Curve(stuEmptyCurve));
                 }
             }
 
@@ -474,9 +474,9 @@ namespace LorreVex
             }
             if (!bFindTrig)
             {
-                _stuPulseCurve stuRes_ = new _stuPulseCurve(0);
-                stuRes_.strName = class_CurveName.strnameTrig[0];
-                listlist_Res.AddRange(get1Curve2(stuRes_));
+                _stuPulseCurve stuEmptyCurve = new _stuPulseCurve(0);
+                stuEmptyCurve.strName = class_CurveName.strnameTrig[0];
+                listlist_Res.AddRange(get1Curve2(stuEmptyCurve));
             }
             for (int i = 0; i < 8; i++)
             {
@@ -492,9 +492,9 @@ namespace LorreVex
                 }
                 if (!bFindL)
                 {
-                    _stuPulseCurve stuRes_ = new _stuPulseCurve(0);
-                    stuRes_.strName = class_CurveName.strnamesL[i];
-                    listlist_Res.AddRange(get1Curve2(stuRes_));
+                    _stuPulseCurve stuEmptyCurve = new _stuPulseCurve(0);
+                    stuEmptyCurve.strName = class_CurveName.strnamesL[i];
+                    listlist_Res.AddRange(get1Curve2(stuEmptyCurve));
                 }
 
                 bool bFindT = false;
@@ -509,9 +509,9 @@ namespace LorreVex
                 }
                 if (!bFindT)
                 {
-                    _stuPulseCurve stuRes_ = new _stuPulseCurve(0);
-                    stuRes_.strName = class_CurveName.strnamesT[i];
-                    listlist_Res.AddRange(get1Curve2(stuRes_));
+                    _stuPulseCurve stuEmptyCurve = new _stuPulseCurve(0);
+                    stuEmptyCurve.strName = class_CurveName.strnamesT[i];
+                    listlist_Res.AddRange(get1Curve2(stuEmptyCurve));
                 }
             }
 
@@ -758,9 +758,9 @@ namespace LorreVex
             }
             if (!bFindTrig)
             {
-                _stuPulseCurve stuRes_ = new _stuPulseCurve(0);
-                stuRes_.strName = class_CurveName.strnameTrig[0];
-                listlist_Res.AddRange(get1Curve(stuRes_));
+                _stuPulseCurve stuEmptyCurve = new _stuPulseCurve(0);
+                stuEmptyCurve.strName = class_CurveName.strnameTrig[0];
+                listlist_Res.AddRange(get1Curve(stuEmptyCurve));
             }
             for (int i = 0; i < 8; i++)
             {
@@ -776,9 +776,9 @@ namespace LorreVex
                 }
                 if (!bFindL)
                 {
-                    _stuPulseCurve stuRes_ = new _stuPulseCurve(0);
-                    stuRes_.strName = class_CurveName.strnamesL[i];
-                    listlist_Res.AddRange(get1Curve(stuRes_));
+                    _stuPulseCurve stuEmptyCurve = new _stuPulseCurve(0);
+                    stuEmptyCurve.strName = class_CurveName.strnamesL[i];
+                    listlist_Res.AddRange(get1Curve(stuEmptyCurve));
                 }
 
                 bool bFindT = false;
@@ -793,9 +793,9 @@ namespace LorreVex
                 }
                 if (!bFindT)
                 {
-                    _stuPulseCurve stuRes_ = new _stuPulseCurve(0);
-                    stuRes_.strName = class_CurveName.strnamesT[i];
-                    listlist_Res.AddRange(get1Curve(stuRes_));
+                    _stuPulseCurve stuEmptyCurve = new _stuPulseCurve(0);
+                    stuEmptyCurve.strName = class_CurveName.strnamesT[i];
+                    listlist_Res.AddRange(get1Curve(stuEmptyCurve));
                 }
             }
 
