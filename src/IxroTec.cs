@@ -311,28 +311,28 @@ namespace LorreVex
             // Only the value rows, at odd indexes, are read.
             for (int i = 1; i < Export2excel.listlist_readRes.Count; i += 2)
             {
-                _stuPulseCurve TempStruct = new _stuPulseCurve(0);
-                TempStruct.strName = Export2excel.listlist_readRes[i][0];
+                _stuPulseCurve stuCurveTemp = new _stuPulseCurve(0);
+                stuCurveTemp.strName = Export2excel.listlist_readRes[i][0];
                 // Cells after the name hold start/end pairs. For example, cells "100" and
                 // "600" give nDelay 100 and nWidth 500.
                 for (int j = 1; j < Export2excel.listlist_readRes[i].Count; j+=2)
                 {
-                    _stuPulse Temp_stuPulse= new _stuPulse();
-                    int nTempRead=0;
-                    int nTempRead1 = 0; 
+                    _stuPulse stuPulseTemp= new _stuPulse();
+                    int nStartRead=0;
+                    int nEndRead = 0; 
                     // A pair with either cell non-numeric is skipped, so the empty placeholder
                     // cells from get1Curve produce no pulse. An odd cell count makes j+1 run
                     // past the row end, which throws.
-                    if(Int32.TryParse(Export2excel.listlist_readRes[i][j],out nTempRead)&&Int32.TryParse(Export2excel.listlist_readRes[i][j+1], out nTempRead1))
+                    if(Int32.TryParse(Export2excel.listlist_readRes[i][j],out nStartRead)&&Int32.TryParse(Export2excel.listlist_readRes[i][j+1], out nEndRead))
                     {
-                        Temp_stuPulse.nDelay= nTempRead;
-                        Temp_stuPulse.nWidth = nTempRead1-Temp_stuPulse.nDelay;
-                        TempStruct.list_stuPulse.Add(Temp_stuPulse);
+                        stuPulseTemp.nDelay= nStartRead;
+                        stuPulseTemp.nWidth = nEndRead-stuPulseTemp.nDelay;
+                        stuCurveTemp.list_stuPulse.Add(stuPulseTemp);
                     }
                 }
                 // Any exception ends the loop and is passed on to the caller; list_stuCurveIn
                 // keeps whatever curves were added before it.
-                list_stuCurveIn.Add(TempStruct);
+                list_stuCurveIn.Add(stuCurveTemp);
             }
         }
 
