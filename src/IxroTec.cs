@@ -851,7 +851,7 @@ namespace LorreVex
             // then the first content item.
             if (stuTemp.eRead == eRead_DeviceSN.DeviceVersion)
             {
-                strDeviceVersion = (string)(stuTemp.list_oContent)[0];
+                strDeviceVersion = (string)stuTemp.list_oContent[0];
                 return true;
             }
             return false;
