@@ -896,18 +896,18 @@ namespace LorreVex
                 }
                 int nPeriod = -1;
 
-                List<int> listTemp = new List<int>();
+                List<int> listDelay = new List<int>();
                 for (int i = 0; i < list_stuPulseCurveReadIn.Count; i++)
                 {
                     if (list_stuPulseCurveReadIn[i].strName.IndexOf("TG") != -1)
                     {
                         // nPeriod comes only from the first TG curve: it is the width of its last
                         // pulse. Later TG curves add only delays not yet seen.
-                        if (listTemp.Count == 0)
+                        if (listDelay.Count == 0)
                         {
                             for (int j = 0; j < list_stuPulseCurveReadIn[i].list_stuPulse.Count; j++)
                             {
-                                listTemp.Add(list_stuPulseCurveReadIn[i].list_stuPulse[j].nDelay);
+                                listDelay.Add(list_stuPulseCurveReadIn[i].list_stuPulse[j].nDelay);
                                 nPeriod = list_stuPulseCurveReadIn[i].list_stuPulse[j].nWidth;
                             }
                         }
@@ -915,9 +915,9 @@ namespace LorreVex
                         {
                             for (int j = 0; j < list_stuPulseCurveReadIn[i].list_stuPulse.Count; j++)
                             {
-                                if (listTemp.IndexOf(list_stuPulseCurveReadIn[i].list_stuPulse[j].nDelay) == -1)
+                                if (listDelay.IndexOf(list_stuPulseCurveReadIn[i].list_stuPulse[j].nDelay) == -1)
                                 {
-                                    listTemp.Add(list_stuPulseCurveReadIn[i].list_stuPulse[j].nDelay);
+                                    listDelay.Add(list_stuPulseCurveReadIn[i].list_stuPulse[j].nDelay);
                                 }
                             }
                         }
@@ -925,7 +925,7 @@ namespace LorreVex
                 }
                 // Zero or one distinct delay means a single slot. The frequency then comes from
                 // twice the pulse width, and false is returned only if no TG pulse existed.
-                if (listTemp.Count <= 1)
+                if (listDelay.Count <= 1)
                 {
                     nChangeChCurrent = 1;
                     if (nPeriod == -1)
@@ -936,14 +936,14 @@ namespace LorreVex
                     return true;
                 }
 
-                listTemp.Sort();
-                List<int> listTemp2 = new List<int>();
-                for (int i = 0; i < listTemp.Count - 1; i++)
+                listDelay.Sort();
+                List<int> listGap = new List<int>();
+                for (int i = 0; i < listDelay.Count - 1; i++)
                 {
-                    listTemp2.Add(listTemp[i + 1] - listTemp[i]);
+                    listGap.Add(listDelay[i + 1] - listDelay[i]);
                 }
-                int nMin = listTemp2.Min();
-                int nMax = listTemp2.Max();
+                int nMin = listGap.Min();
+                int nMax = listGap.Max();
                 // The gaps between sorted delays must agree within 3 units. Otherwise the layout
                 // is not treated as evenly spaced.
                 if (Math.Abs(nMin - nMax) > 3)
@@ -951,18 +951,18 @@ namespace LorreVex
                     return false;
                 }
 
-                nChangeChCurrent = listTemp.Count();
+                nChangeChCurrent = listDelay.Count();
                 // For example, delays 0, 1000 and 2000 give 3 slots and 1000000 / (1000 * 3) ≈
                 // 333.
                 dInSourceFreIn = GetFreq(nMin, nChangeChCurrent);
 
-                if (listTemp.Count() >= 2)
+                if (listDelay.Count() >= 2)
                 {
-                    int nGap = listTemp[1] - listTemp[0];
+                    int nGap = listDelay[1] - listDelay[0];
 
                     // Adds a closing boundary one gap after the last delay, so the last slot also
                     // has an upper bound. In the example above that boundary is 3000.
-                    listTemp.Add(listTemp[listTemp.Count - 1] + nGap);
+                    listDelay.Add(listDelay[listDelay.Count - 1] + nGap);
                 }
 
 
@@ -974,17 +974,17 @@ namespace LorreVex
                         for (int j = 0; j < list_stuPulseCurveReadIn[i].list_stuPulse.Count; j++)
                         {
                             _stuPulse stuTemp = list_stuPulseCurveReadIn[i].list_stuPulse[j].MyCopyTo();
-                            for (int k = 0; k < listTemp.Count()-1; k++)
+                            for (int k = 0; k < listDelay.Count()-1; k++)
                             {
                                 // A pulse goes in slot k if it starts no more than 3 units before
                                 // boundary k and ends before boundary k+1. For example, delay 1200
                                 // with width 500 lands in slot 1 with delay 200. Pulses that fit
                                 // no slot keep their original values.
-                                if (stuTemp.nDelay > listTemp[k]-3 && stuTemp.nDelay+stuTemp.nWidth < listTemp[k+1])
+                                if (stuTemp.nDelay > listDelay[k]-3 && stuTemp.nDelay+stuTemp.nWidth < listDelay[k+1])
                                 {
                                     // A start up to 3 units before the boundary is clamped to a
                                     // relative delay of 0.
-                                    stuTemp.nDelay = stuTemp.nDelay- listTemp[k]>0?stuTemp.nDelay - listTemp[k]:0;
+                                    stuTemp.nDelay = stuTemp.nDelay- listDelay[k]>0?stuTemp.nDelay - listDelay[k]:0;
                                     stuTemp.nGroup = k;
                                     break;
                                 }                                
