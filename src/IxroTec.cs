@@ -527,49 +527,49 @@ namespace LorreVex
         private List<List<string>> get1Curve(_stuPulseCurve _stuCurve)
         {
             List<List<string>> listlist_Res = new List<List<string>>();
-            List<string> listTemp = new List<string>();
-            List<string> listTemp2 = new List<string>();
+            List<string> listTimes = new List<string>();
+            List<string> listMasks = new List<string>();
 
-            listTemp.Add(_stuCurve.strName);
-            listTemp2.Add(_stuCurve.strName);
+            listTimes.Add(_stuCurve.strName);
+            listMasks.Add(_stuCurve.strName);
             // An empty curve still gets one blank start/end pair, so its row has the same shape as
             // a one-pulse row.
             if (_stuCurve.list_stuPulse.Count == 0)
             {
-                listTemp.Add("");
-                listTemp.Add("");
-                listTemp2.Add("");
-                listTemp2.Add("");
+                listTimes.Add("");
+                listTimes.Add("");
+                listMasks.Add("");
+                listMasks.Add("");
 
             }
             for (int i = 0; i < _stuCurve.list_stuPulse.Count; i++)
             {                
-                listTemp.Add(_stuCurve.list_stuPulse[i].nDelay.ToString());
-                listTemp.Add((_stuCurve.list_stuPulse[i].nDelay + _stuCurve.list_stuPulse[i].nWidth).ToString());
+                listTimes.Add(_stuCurve.list_stuPulse[i].nDelay.ToString());
+                listTimes.Add((_stuCurve.list_stuPulse[i].nDelay + _stuCurve.list_stuPulse[i].nWidth).ToString());
                     
-                listTemp2.Add("1G0");
-                listTemp2.Add("0G0");
+                listMasks.Add("1G0");
+                listMasks.Add("0G0");
             }
 
-            listlist_Res.Add(listTemp);
-            listlist_Res.Add(listTemp2);
+            listlist_Res.Add(listTimes);
+            listlist_Res.Add(listMasks);
             return listlist_Res;
         }
 
         private List<List<string>> get1Curve2(_stuPulseCurve _stuCurve)
         {
             List<List<string>> listlist_Res = new List<List<string>>();
-            List<string> listTemp = new List<string>();
-            List<string> listTemp2 = new List<string>();
+            List<string> listTimes = new List<string>();
+            List<string> listMasks = new List<string>();
 
-            listTemp.Add(_stuCurve.strName);
-            listTemp2.Add(_stuCurve.strName);
+            listTimes.Add(_stuCurve.strName);
+            listMasks.Add(_stuCurve.strName);
             if (_stuCurve.list_stuPulse.Count == 0)
             {
-                listTemp.Add("");
-                listTemp.Add("");
-                listTemp2.Add("");
-                listTemp2.Add("");
+                listTimes.Add("");
+                listTimes.Add("");
+                listMasks.Add("");
+                listMasks.Add("");
 
             }
             for (int i = 0; i < _stuCurve.list_stuPulse.Count; i++)
@@ -580,15 +580,15 @@ namespace LorreVex
                     _stuCurve.list_stuPulse[i].nGroup,
                     _stuCurve.list_stuPulse[i].nDelay_show,
                     _stuCurve.list_stuPulse[i].nWidth_show);
-                    listTemp.Add(strDelay);
-                listTemp.Add((_stuCurve.list_stuPulse[i].nDelay + _stuCurve.list_stuPulse[i].nWidth).ToString());
+                    listTimes.Add(strDelay);
+                listTimes.Add((_stuCurve.list_stuPulse[i].nDelay + _stuCurve.list_stuPulse[i].nWidth).ToString());
 
-                listTemp2.Add("1G0");
-                listTemp2.Add("0G0");
+                listMasks.Add("1G0");
+                listMasks.Add("0G0");
             }
 
-            listlist_Res.Add(listTemp);
-            listlist_Res.Add(listTemp2);
+            listlist_Res.Add(listTimes);
+            listlist_Res.Add(listMasks);
             return listlist_Res;
         }
 
