@@ -362,19 +362,19 @@ namespace LorreVex
         private List<List<string>> getCurve(List<_stuPulseCurve> list_stuCurveIn, eDeviceType eDevice)
         {
             List<List<string>> listlist_Res = new List<List<string>>();
-            List<string> listTemp = new List<string>();
-            listTemp.Add("Group");
+            List<string> listHeader = new List<string>();
+            listHeader.Add("Group");
             // The header coefficient must match what ReadExcel maps back to a device type: 0.1 for
             // Device_A, 0.5 for Device_B.
             if (eDevice == eDeviceType.Device_A)
             {
-                listTemp.Add("0.1");
+                listHeader.Add("0.1");
             }
             else if (eDevice == eDeviceType.Device_B)
             {
-                 listTemp.Add("0.5");
+                 listHeader.Add("0.5");
             }           
-            listlist_Res.Add(listTemp);
+            listlist_Res.Add(listHeader);
             bool bFindTrig = false;
             for (int i = 0; i < 8; i++)
             {
@@ -448,17 +448,17 @@ namespace LorreVex
         private List<List<string>> getCurve2(List<_stuPulseCurve> list_stuCurveIn, eDeviceType eDevice)
         {
             List<List<string>> listlist_Res = new List<List<string>>();
-            List<string> listTemp = new List<string>();
-            listTemp.Add("Group");
+            List<string> listHeader = new List<string>();
+            listHeader.Add("Group");
             if (eDevice == eDeviceType.Device_A)
             {
-                listTemp.Add("0.1");
+                listHeader.Add("0.1");
             }
             else if (eDevice == eDeviceType.Device_B)
             {
-                listTemp.Add("0.5");
+                listHeader.Add("0.5");
             }
-            listlist_Res.Add(listTemp);
+            listlist_Res.Add(listHeader);
             bool bFindTrig = false;
             for (int i = 0; i < 8; i++)
             {
@@ -737,12 +737,12 @@ namespace LorreVex
         internal List<List<string>> getCurve(List<_stuPulseCurve> list_stuCurveIn)
         {
             List<List<string>> listlist_Res = new List<List<string>>();
-            List<string> listTemp = new List<string>();
-            listTemp.Add("Group");
+            List<string> listHeader = new List<string>();
+            listHeader.Add("Group");
 
-            listTemp.Add("0.5");
+            listHeader.Add("0.5");
             
-            listlist_Res.Add(listTemp);
+            listlist_Res.Add(listHeader);
             bool bFindTrig = false;
             for (int i = 0; i < 8; i++)
             {
