@@ -845,13 +845,13 @@ namespace LorreVex
 
         public Boolean getDeviceVersion(string strrecvData, ref string strDeviceVersion)
         {
-            _stuReturnRes stuTemp = new _stuReturnRes(0);
-            dll_SNDevice.getRecvInfo(ref strrecvData, ref stuTemp);
+            _stuReturnRes stuRes = new _stuReturnRes(0);
+            dll_SNDevice.getRecvInfo(ref strrecvData, ref stuRes);
             // Returns true only when the reply is recognized as a version reply. The version is
             // then the first content item.
-            if (stuTemp.eRead == eRead_DeviceSN.DeviceVersion)
+            if (stuRes.eRead == eRead_DeviceSN.DeviceVersion)
             {
-                strDeviceVersion = (string)stuTemp.list_oContent[0];
+                strDeviceVersion = (string)stuRes.list_oContent[0];
                 return true;
             }
             return false;
@@ -973,23 +973,23 @@ namespace LorreVex
                     {
                         for (int j = 0; j < list_stuPulseCurveReadIn[i].list_stuPulse.Count; j++)
                         {
-                            _stuPulse stuTemp = list_stuPulseCurveReadIn[i].list_stuPulse[j].MyCopyTo();
+                            _stuPulse stuPulse = list_stuPulseCurveReadIn[i].list_stuPulse[j].MyCopyTo();
                             for (int k = 0; k < listDelay.Count()-1; k++)
                             {
                                 // A pulse goes in slot k if it starts no more than 3 units before
                                 // boundary k and ends before boundary k+1. For example, delay 1200
                                 // with width 500 lands in slot 1 with delay 200. Pulses that fit
                                 // no slot keep their original values.
-                                if (stuTemp.nDelay > listDelay[k]-3 && stuTemp.nDelay+stuTemp.nWidth < listDelay[k+1])
+                                if (stuPulse.nDelay > listDelay[k]-3 && stuPulse.nDelay+stuPulse.nWidth < listDelay[k+1])
                                 {
                                     // A start up to 3 units before the boundary is clamped to a
                                     // relative delay of 0.
-                                    stuTemp.nDelay = stuTemp.nDelay- listDelay[k]>0?stuTemp.nDelay - listDelay[k]:0;
-                                    stuTemp.nGroup = k;
+                                    stuPulse.nDelay = stuPulse.nDelay- listDelay[k]>0?stuPulse.nDelay - listDelay[k]:0;
+                                    stuPulse.nGroup = k;
                                     break;
                                 }                                
                             }
-                            list_stuPulseCurveReadIn[i].list_stuPulse[j] = stuTemp.MyCopyTo();
+                            list_stuPulseCurveReadIn[i].list_stuPulse[j] = stuPulse.MyCopyTo();
                         }
                     }
                 }
