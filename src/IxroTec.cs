@@ -97,25 +97,25 @@ namespace LorreVex
 
         public void setIPParm()
         {
-            BX_SetIPParm_Dll dllTemp = new BX_SetIPParm_Dll();
-            dllTemp.setIPParm();
+            BX_SetIPParm_Dll dll_SetIPParm = new BX_SetIPParm_Dll();
+            dll_SetIPParm.setIPParm();
         }
 
         public int getRealIP(string strIPIn)
         {
             // The resolved address is written into a local string and dropped. Only the status
             // code from getRealIP reaches the caller.
-            string strTemp = "";
-            BX_SetIPParm_Dll dllTemp = new BX_SetIPParm_Dll();
-            return dllTemp.getRealIP(strIPIn, ref strTemp);
+            string strRealIP = "";
+            BX_SetIPParm_Dll dll_SetIPParm = new BX_SetIPParm_Dll();
+            return dll_SetIPParm.getRealIP(strIPIn, ref strRealIP);
         }
 
         public int getRealIP(string strIPIn, ref string strResultIn)
         {
-            BX_SetIPParm_Dll dllTemp = new BX_SetIPParm_Dll();
+            BX_SetIPParm_Dll dll_SetIPParm = new BX_SetIPParm_Dll();
             // Same call as the overload above, but the resolved address is passed back to the
             // caller through strResultIn.
-            return dllTemp.getRealIP(strIPIn, ref strResultIn);
+            return dll_SetIPParm.getRealIP(strIPIn, ref strResultIn);
         }
 
         public void LogON(bool bLogIn)
