@@ -345,13 +345,13 @@ namespace LorreVex
 
         private string MultChParm(List<_stuPulseCurve> list_stuCurve, eDeviceType eDevice)
         {
-            List<List<string>> listlisttemp = getCurve(list_stuCurve, eDevice);
+            List<List<string>> listlist_Table = getCurve(list_stuCurve, eDevice);
             List<string> listDTemp = new List<string>();
             List<string> listMaskDTemp = new List<string>();
             List<string> listT = new List<string>();
             List<string> listMaskT = new List<string>();
             string TrigTemp = "";
-            ReadExcel(listlisttemp, ref TrigTemp, ref listDTemp, ref listMaskDTemp, ref listT, ref listMaskT);
+            ReadExcel(listlist_Table, ref TrigTemp, ref listDTemp, ref listMaskDTemp, ref listT, ref listMaskT);
             return MultChParm(TrigTemp, listDTemp, listMaskDTemp);
           
         }
@@ -724,13 +724,13 @@ namespace LorreVex
         public string  MultChParm(List<_stuPulseCurve> list_stuCurve)
         {
             
-            List<List<string>> listlisttemp= getCurve(list_stuCurve);
+            List<List<string>> listlist_Table= getCurve(list_stuCurve);
             List<string> listDTemp = new List<string>();
             List<string> listMaskDTemp = new List<string>();
             List<string> listT = new List<string>();
             List<string> listMaskT = new List<string>();
             string TrigTemp = "";
-            ReadExcel(listlisttemp, ref TrigTemp, ref listDTemp, ref listMaskDTemp, ref listT, ref listMaskT);
+            ReadExcel(listlist_Table, ref TrigTemp, ref listDTemp, ref listMaskDTemp, ref listT, ref listMaskT);
             return MultChParm(TrigTemp, listDTemp, listMaskDTemp);
         }
 
