@@ -287,15 +287,15 @@ namespace LorreVex
             {
                 return;
             }
-            string TrigTemp = "";
-            List<string> listDTemp = new List<string>();
-            List<string> listMaskDTemp = new List<string>();
+            string strTrigChanl = "";
+            List<string> listD = new List<string>();
+            List<string> listMaskD = new List<string>();
             List<string> listT = new List<string>();
             List<string> listMaskT = new List<string>();
 
             // Only the work mode and time coefficient are taken from this parse. The D/T lists
             // filled here are discarded.
-            cls_excelCal.GetReadRes(Export2excel.listlist_readRes, ref TrigTemp, ref listDTemp, ref listMaskDTemp, ref listT, ref listMaskT);
+            cls_excelCal.GetReadRes(Export2excel.listlist_readRes, ref strTrigChanl, ref listD, ref listMaskD, ref listT, ref listMaskT);
             eRunModeIn = cls_excelCal.eChWorkMode_Read;
             // 0.1 is the header coefficient that getCurve writes for Device_A. Any other
             // value, including 0.5, is treated as Device_B.
@@ -346,13 +346,13 @@ namespace LorreVex
         private string MultChParm(List<_stuPulseCurve> list_stuCurve, eDeviceType eDevice)
         {
             List<List<string>> listlist_Table = getCurve(list_stuCurve, eDevice);
-            List<string> listDTemp = new List<string>();
-            List<string> listMaskDTemp = new List<string>();
+            List<string> listD = new List<string>();
+            List<string> listMaskD = new List<string>();
             List<string> listT = new List<string>();
             List<string> listMaskT = new List<string>();
-            string TrigTemp = "";
-            ReadExcel(listlist_Table, ref TrigTemp, ref listDTemp, ref listMaskDTemp, ref listT, ref listMaskT);
-            return MultChParm(TrigTemp, listDTemp, listMaskDTemp);
+            string strTrigChanl = "";
+            ReadExcel(listlist_Table, ref strTrigChanl, ref listD, ref listMaskD, ref listT, ref listMaskT);
+            return MultChParm(strTrigChanl, listD, listMaskD);
           
         }
         /// <summary>
@@ -725,13 +725,13 @@ namespace LorreVex
         {
             
             List<List<string>> listlist_Table= getCurve(list_stuCurve);
-            List<string> listDTemp = new List<string>();
-            List<string> listMaskDTemp = new List<string>();
+            List<string> listD = new List<string>();
+            List<string> listMaskD = new List<string>();
             List<string> listT = new List<string>();
             List<string> listMaskT = new List<string>();
-            string TrigTemp = "";
-            ReadExcel(listlist_Table, ref TrigTemp, ref listDTemp, ref listMaskDTemp, ref listT, ref listMaskT);
-            return MultChParm(TrigTemp, listDTemp, listMaskDTemp);
+            string strTrigChanl = "";
+            ReadExcel(listlist_Table, ref strTrigChanl, ref listD, ref listMaskD, ref listT, ref listMaskT);
+            return MultChParm(strTrigChanl, listD, listMaskD);
         }
 
         internal List<List<string>> getCurve(List<_stuPulseCurve> list_stuCurveIn)
