@@ -311,13 +311,13 @@ namespace LorreVex
             // Only the value rows, at odd indexes, are read.
             for (int i = 1; i < Export2excel.listlist_readRes.Count; i += 2)
             {
-                _stuPulseCurve stuCurveTemp = new _stuPulseCurve(0);
-                stuCurveTemp.strName = Export2excel.listlist_readRes[i][0];
+                _stuPulseCurve stuCurve = new _stuPulseCurve(0);
+                stuCurve.strName = Export2excel.listlist_readRes[i][0];
                 // Cells after the name hold start/end pairs. For example, cells "100" and
                 // "600" give nDelay 100 and nWidth 500.
                 for (int j = 1; j < Export2excel.listlist_readRes[i].Count; j+=2)
                 {
-                    _stuPulse stuPulseTemp= new _stuPulse();
+                    _stuPulse stuPulse= new _stuPulse();
                     int nStartRead=0;
                     int nEndRead = 0; 
                     // A pair with either cell non-numeric is skipped, so the empty placeholder
@@ -325,14 +325,14 @@ namespace LorreVex
                     // past the row end, which throws.
                     if(Int32.TryParse(Export2excel.listlist_readRes[i][j],out nStartRead)&&Int32.TryParse(Export2excel.listlist_readRes[i][j+1], out nEndRead))
                     {
-                        stuPulseTemp.nDelay= nStartRead;
-                        stuPulseTemp.nWidth = nEndRead-stuPulseTemp.nDelay;
-                        stuCurveTemp.list_stuPulse.Add(stuPulseTemp);
+                        stuPulse.nDelay= nStartRead;
+                        stuPulse.nWidth = nEndRead-stuPulse.nDelay;
+                        stuCurve.list_stuPulse.Add(stuPulse);
                     }
                 }
                 // Any exception ends the loop and is passed on to the caller; list_stuCurveIn
                 // keeps whatever curves were added before it.
-                list_stuCurveIn.Add(stuCurveTemp);
+                list_stuCurveIn.Add(stuCurve);
             }
         }
 
