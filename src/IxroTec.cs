@@ -132,7 +132,7 @@ namespace LorreVex
         /// </summary>
         private double getIntFromHex4(string strHexIn)
         {
-            int nTemp = 0;
+            int nCount = 0;
             // This masks bit 31. ToString("X2") prints a negative int as its full 8 hex digits, so
             // the text is "80000000" exactly when the sign bit is set.
             string strSignBit = (Convert.ToInt32(strHexIn, 16) & Convert.ToInt32("80000000", 16)).ToString("X2");
@@ -140,33 +140,33 @@ namespace LorreVex
             {
                 // Convert.ToInt32 with base 16 already reads an 8-digit value with bit 31 set as
                 // two's complement. Both branches give the same signed value.
-                nTemp = HexStringToNegative(strHexIn);
+                nCount = HexStringToNegative(strHexIn);
             }
             else
             {
-                nTemp = Convert.ToInt32(strHexIn, 16);
+                nCount = Convert.ToInt32(strHexIn, 16);
             }
             // Multiplying by 360.0 first turns the product into a double, so the int value cannot
             // overflow here.
-            return nTemp * 360.0 / 20000.0;
+            return nCount * 360.0 / 20000.0;
         }
 
         private double getIntFromHex(string strHexIn)
         {
             // Same sign handling as getIntFromHex4, but scaled by 1/1000. For example, "000003E8"
             // gives 1.0 and "FFFFFC18" gives -1.0.
-            int nTemp = 0;
+            int nCount = 0;
             string strSignBit = (Convert.ToInt32(strHexIn, 16) & Convert.ToInt32("80000000", 16)).ToString("X2");
             if (strSignBit == "80000000")
             {
-                nTemp = HexStringToNegative(strHexIn);
+                nCount = HexStringToNegative(strHexIn);
             }
             else
             {
-                nTemp = Convert.ToInt32(strHexIn, 16);
+                nCount = Convert.ToInt32(strHexIn, 16);
             }
 
-            return nTemp / 1000.0;
+            return nCount / 1000.0;
         }
 
         private int HexStringToNegative(string strNumber)
@@ -644,14 +644,14 @@ namespace LorreVex
         private int getIntFromDouble(double dIn)
         {
             int nRes;
-            int nTemp = (int)dIn;
-            if (dIn - nTemp >= 0.5)
+            int nTrunc = (int)dIn;
+            if (dIn - nTrunc >= 0.5)
             {
-                nRes = nTemp + 1;
+                nRes = nTrunc + 1;
             }
             else
             {
-                nRes = nTemp;
+                nRes = nTrunc;
             }
             return nRes;
         }
